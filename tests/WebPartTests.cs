@@ -116,6 +116,9 @@ namespace ADUserWebpart.Tests
 
             sPage = Add(sUsername + "x", "Name " + sUsername + "x", "", "New-Pass1");
             Assert.Contains("<td>" + sUsername + "x</td><td>Name " + sUsername + "x</td><td></td>", sPage);
+
+            sPage = Add(sUsername + "y", "Doe & Co, " + sUsername, "", "New-Pass1");
+            Assert.Contains("<td>" + sUsername + "y</td><td>Doe &amp; Co, " + sUsername + "</td><td></td>", sPage);
         }
 
         [Fact]

@@ -240,7 +240,7 @@ namespace System.DirectoryServices
 
         public SortOption Sort { get; set; }
 
-        // Only 0, no paging, is handled.
+        // Not sent: the search goes unpaged; Samba answers it with every entry, where AD would stop at its MaxPageSize.
         public int PageSize { get; set; }
 
         // Searches the subtree; the server sorts. ADSI's "(!attr:rule:=value)" goes on as "(!(attr:rule:=value))".

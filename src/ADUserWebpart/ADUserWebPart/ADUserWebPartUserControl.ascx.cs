@@ -2,6 +2,7 @@ using System;
 using System.Web;
 using System.Web.UI;
 using System.Web.UI.WebControls;
+using System.Text.RegularExpressions;
 using System.DirectoryServices;
 using WPTools;
 
@@ -86,7 +87,7 @@ namespace ADUserWebpart.ADUserWebPart
             using (oSearcher = new DirectorySearcher(oEntry, sFilter, sAtts))
             {
                 oSearcher.Sort = new SortOption("userPrincipalName", System.DirectoryServices.SortDirection.Descending);
-                oSearcher.PageSize = 0;
+                oSearcher.PageSize = 1000;
 
                 using (oResults = oSearcher.FindAll())
                 {
@@ -119,15 +120,15 @@ namespace ADUserWebpart.ADUserWebPart
 
                         TableRow oUserRow = new TableRow();
                         TableCell oUserCell = new TableCell();
-                        oUserCell.Text = sName;
+                        oUserCell.Text = HttpUtility.HtmlEncode(sName);
                         oUserRow.Cells.Add(oUserCell);
 
                         oUserCell = new TableCell();
-                        oUserCell.Text = sCN;
+                        oUserCell.Text = HttpUtility.HtmlEncode(sCN);
                         oUserRow.Cells.Add(oUserCell);
 
                         oUserCell = new TableCell();
-                        oUserCell.Text = sEMail;
+                        oUserCell.Text = HttpUtility.HtmlEncode(sEMail);
                         oUserRow.Cells.Add(oUserCell);
 
                         m_kUserTable.Rows.Add(oUserRow);
@@ -169,17 +170,18 @@ namespace ADUserWebpart.ADUserWebPart
             sPath = (string)oKey.GetValue("Path");
             sUser = (string)oKey.GetValue("User");
             sPass = (string)oKey.GetValue("Pass");
+            oKey.Close();
 
             oManager = new DataManager();
             sPass = oManager.RepairValue(sPass);
-            oKey.Close();
 
             DirectoryEntry entry;
             DirectoryEntry oUserEntry;
 
             entry = new DirectoryEntry(sPath, sUser, sPass);
-            oUserEntry = entry.Children.Add("CN=" + m_kNewName.Text, "user");
+            oUserEntry = entry.Children.Add("CN=" + Regex.Replace(m_kNewName.Text, "[,+\"\\\\<>;]|^[ #]| $", "\\$0"), "user");
 
+            using (entry)
             using (oUserEntry)
             {
                 oUserEntry.Properties["userPrincipalName"].Value = m_kNewUsername.Text;
@@ -237,6 +239,7 @@ namespace ADUserWebpart.ADUserWebPart
                 catch
                 {
                     m_kBottomTable.Visible = false;
+                    oKey.Close();
                     return;
                 }
 
@@ -285,7 +288,7 @@ namespace ADUserWebpart.ADUserWebPart
                     using (oSearcher = new DirectorySearcher(oEntry, sFilter, sAtts))
                     {
                         oSearcher.Sort = new SortOption("userPrincipalName", System.DirectoryServices.SortDirection.Descending);
-                        oSearcher.PageSize = 0;
+                        oSearcher.PageSize = 1000;
 
                         using (oResults = oSearcher.FindAll())
                         {
@@ -322,15 +325,15 @@ namespace ADUserWebpart.ADUserWebPart
 
                                 TableRow oUserRow = new TableRow();
                                 TableCell oUserCell = new TableCell();
-                                oUserCell.Text = sName;
+                                oUserCell.Text = HttpUtility.HtmlEncode(sName);
                                 oUserRow.Cells.Add(oUserCell);
 
                                 oUserCell = new TableCell();
-                                oUserCell.Text = sCN;
+                                oUserCell.Text = HttpUtility.HtmlEncode(sCN);
                                 oUserRow.Cells.Add(oUserCell);
 
                                 oUserCell = new TableCell();
-                                oUserCell.Text = sEMail;
+                                oUserCell.Text = HttpUtility.HtmlEncode(sEMail);
                                 oUserRow.Cells.Add(oUserCell);
 
                                 m_kUserTable.Rows.Add(oUserRow);
