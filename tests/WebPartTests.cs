@@ -110,7 +110,7 @@ namespace ADUserWebpart.Tests
             string sPage = Add(sUsername, "Name " + sUsername, sUsername + "@example.test", "New-Pass1");
             Assert.Contains("<td>" + sUsername + "</td><td>Name " + sUsername + "</td><td>" + sUsername + "@example.test</td>", sPage);
             LdapConnection oConnection = new LdapConnection();
-            oConnection.Connect("127.0.0.1", 389);
+            oConnection.Connect("127.0.0.1", LdapConnection.DEFAULT_PORT);
             oConnection.Bind(LdapConnection.Ldap_V3, "EXAMPLE\\" + sUsername, "New-Pass1");
             oConnection.Disconnect();
 

@@ -115,7 +115,7 @@ namespace System.DirectoryServices
                 if (m_oConnection == null)
                 {
                     m_oConnection = new LdapConnection();
-                    m_oConnection.Connect(m_sServer, 389);
+                    m_oConnection.Connect(m_sServer, LdapConnection.DEFAULT_PORT);
                     m_oConnection.Bind(LdapConnection.Ldap_V3, m_sUser, m_sPassword);
                 }
                 return m_oConnection;
