@@ -11,12 +11,12 @@ namespace WPTools
         public string FixSettings(string sValue)
         {
 
-            TripleDESCryptoServiceProvider oKey = new TripleDESCryptoServiceProvider();
-            oKey.Key = System.Text.Encoding.ASCII.GetBytes("REPLACE_WITH_24_CHAR_KEY");
+            TripleDESCryptoServiceProvider oProvider = new TripleDESCryptoServiceProvider();
+            oProvider.Key = System.Text.Encoding.ASCII.GetBytes("REPLACE_WITH_24_CHAR_KEY");
 
             MemoryStream oMemory = new MemoryStream();
             CryptoStream oStream = new CryptoStream(oMemory,
-                oKey.CreateEncryptor(oKey.Key, oKey.Key),
+                oProvider.CreateEncryptor(oProvider.Key, oProvider.Key),
                 CryptoStreamMode.Write);
 
             StreamWriter oWriter = new StreamWriter(oStream);
@@ -34,14 +34,14 @@ namespace WPTools
             if (sValue == "")
                 return sValue;
 
-            TripleDESCryptoServiceProvider oKey = new TripleDESCryptoServiceProvider();
-            oKey.Key = System.Text.Encoding.ASCII.GetBytes("REPLACE_WITH_24_CHAR_KEY");
+            TripleDESCryptoServiceProvider oProvider = new TripleDESCryptoServiceProvider();
+            oProvider.Key = System.Text.Encoding.ASCII.GetBytes("REPLACE_WITH_24_CHAR_KEY");
 
 
 
             MemoryStream oMemory = new MemoryStream(Convert.FromBase64String(sValue));
             CryptoStream oStream = new CryptoStream(oMemory,
-                oKey.CreateDecryptor(oKey.Key, oKey.Key),
+                oProvider.CreateDecryptor(oProvider.Key, oProvider.Key),
                 CryptoStreamMode.Read);
 
             StreamReader oReader = new StreamReader(oStream);
